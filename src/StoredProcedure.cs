@@ -362,7 +362,7 @@ namespace UI.Setup
             sb.AppendLine("        @pleNewWorst,");
             sb.AppendLine("        dbo.GetTrend(@pleOld, @pleNew, 'Ple'),");
             sb.AppendLine("        dbo.GetTrafficLightIndicatorStringByMetric('Ple', @pleNew),");
-            sb.AppendLine("        dbo.GetTrafficLightIndicatorStringByMetric('Ple', @pleOldWorst),");
+            sb.AppendLine("        dbo.GetTrafficLightIndicatorStringByMetric('Ple', @pleNewWorst),");
             sb.AppendLine("        dbo.GetMetricDescriptionByMetric('Ple'),");
             sb.AppendLine("        dbo.GetHintByMetricName('Ple');");
             sb.AppendLine("SET @ord = @ord +1;");
