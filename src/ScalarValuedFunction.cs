@@ -155,11 +155,11 @@ namespace UI.Setup
             // over a later, broader one.
             sb.AppendLine("                WHEN @WaitType LIKE N'PAGEIOLATCH%' THEN ");
             // ROUND keeps two decimals, e.g. 123.456 becomes 123.46 in the text.
-            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: Langsame I/O-Zugriffe (' + CAST(ROUND(@ReadsInMs, 2) AS NVARCHAR) + N' ms). Indexe prüfen, Storage optimieren.'");
+            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: Langsame I/O-Zugriffe (' + CAST(CAST(ROUND(@ReadsInMs, 2) AS DECIMAL(18, 2)) AS NVARCHAR) + N' ms). Indexe prüfen, Storage optimieren.'");
             sb.AppendLine("                WHEN @WaitType LIKE N'IO_%' THEN ");
-            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: I/O-Subsystem ausgelastet (' + CAST(ROUND(@ReadsInMs, 2) AS NVARCHAR) + N' ms). Dateien verteilen, schnelleren Storage verwenden.'");
+            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: I/O-Subsystem ausgelastet (' + CAST(CAST(ROUND(@ReadsInMs, 2) AS DECIMAL(18, 2)) AS NVARCHAR) + N' ms). Dateien verteilen, schnelleren Storage verwenden.'");
             sb.AppendLine("                WHEN @WaitType LIKE N'LCK_%' THEN ");
-            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: Blockierungen (' + CAST(ROUND(@ReadsInMs, 2) AS NVARCHAR) + N' ms). Transaktionen verkürzen, Indexe prüfen.'");
+            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: Blockierungen (' + CAST(CAST(ROUND(@ReadsInMs, 2) AS DECIMAL(18, 2)) AS NVARCHAR) + N' ms). Transaktionen verkürzen, Indexe prüfen.'");
             sb.AppendLine("                WHEN @WaitType = N'RESOURCE_SEMAPHORE' THEN ");
             sb.AppendLine("                    N'WaitType [' + @WaitType + N']: RAM reicht nicht. Große Abfragen prüfen, Speicher erhöhen.'");
             sb.AppendLine("                WHEN @WaitType = N'THREADPOOL' THEN ");
@@ -169,7 +169,7 @@ namespace UI.Setup
             sb.AppendLine("                ELSE ");
             // In every branch except the first, a NULL wait type makes the concatenation, and so
             // the whole result, NULL.
-            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: Nicht klassifizierter WaitType (' + CAST(ROUND(@ReadsInMs, 2) AS NVARCHAR) + N' ms).'");
+            sb.AppendLine("                    N'WaitType [' + @WaitType + N']: Nicht klassifizierter WaitType (' + CAST(CAST(ROUND(@ReadsInMs, 2) AS DECIMAL(18, 2)) AS NVARCHAR) + N' ms).'");
             sb.AppendLine("            END;");
             sb.AppendLine("");
             sb.AppendLine("    RETURN @Explanation;");
@@ -249,7 +249,7 @@ namespace UI.Setup
             sb.AppendLine("            ELSE");
             sb.AppendLine("                SET @Trend = N'=';");
             sb.AppendLine("        END");
-            sb.AppendLine("        ELSE");
+            sb.AppendLine("        ELSE IF @InverseLogic = 1");
             sb.AppendLine("        BEGIN");
             // Higher is better for inverse metrics, so the directions swap. The band scales with
             // the old value, so an old value of 0 turns any rise or fall into a trend.

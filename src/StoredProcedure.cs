@@ -36,8 +36,9 @@ namespace UI.Setup
             sb.AppendLine("DECLARE");
             // The date comes from the clock of the machine running this C# code at the moment this
             // method runs. GetStoredProcedures calls every method in its static initializer, so
-            // that is when the class is first used, not when the procedure later executes.
-            sb.AppendLine($"        @dateLastEdit DATETIME = CAST('{DateTime.Now:dd.MM.yyyy}' AS DATETIME),");
+            // that is when the class is first used, not when the procedure later executes. The
+            // form yyyyMMdd is read the same under every language and DATEFORMAT setting.
+            sb.AppendLine($"        @dateLastEdit DATETIME = CAST('{DateTime.Now:yyyyMMdd}' AS DATETIME),");
             sb.AppendLine("        @cpuOld INT, @cpuNew INT, @cpuOldMax INT, @cpuNewMax INT,");
             sb.AppendLine("        @ramOld INT, @ramNew INT, @ramOldMax INT, @ramNewMax INT,");
             sb.AppendLine("        @pressureOld INT, @pressureNew INT,");
@@ -169,13 +170,10 @@ namespace UI.Setup
             sb.AppendLine("SELECT @uptimeNew = MAX(Uptime) FROM dbo.PlanCache WHERE Date BETWEEN @StartNew AND @EndNew;");
             sb.AppendLine("");
             sb.AppendLine("--Heaps");
-            // No aggregate here: with several Heap rows in the period the variable keeps the value
-            // of one of them, and with none it keeps its prior value (NULL), because ISNULL only
-            // applies to rows that exist.
-            sb.AppendLine("SELECT @heapsAvgOld = ISNULL(Average, 0) FROM dbo.Heap WHERE Date BETWEEN @StartOld AND @EndOld;");
-            sb.AppendLine("SELECT @heapsAvgNew = ISNULL(Average, 0) FROM dbo.Heap WHERE Date BETWEEN @StartNew AND @EndNew;");
-            sb.AppendLine("SELECT @heapsMaxOld = ISNULL([Max], 0) FROM dbo.Heap WHERE Date BETWEEN @StartOld AND @EndOld;");
-            sb.AppendLine("SELECT @heapsMaxNew = ISNULL([Max], 0) FROM dbo.Heap WHERE Date BETWEEN @StartNew AND @EndNew;");
+            sb.AppendLine("SELECT @heapsAvgOld = ISNULL(AVG(Average), 0) FROM dbo.Heap WHERE Date BETWEEN @StartOld AND @EndOld;");
+            sb.AppendLine("SELECT @heapsAvgNew = ISNULL(AVG(Average), 0) FROM dbo.Heap WHERE Date BETWEEN @StartNew AND @EndNew;");
+            sb.AppendLine("SELECT @heapsMaxOld = ISNULL(MAX([Max]), 0) FROM dbo.Heap WHERE Date BETWEEN @StartOld AND @EndOld;");
+            sb.AppendLine("SELECT @heapsMaxNew = ISNULL(MAX([Max]), 0) FROM dbo.Heap WHERE Date BETWEEN @StartNew AND @EndNew;");
             sb.AppendLine("");
             sb.AppendLine("--IndexDuplicates");
             sb.AppendLine("SELECT @indexDuplicatesAvgOld = ISNULL(AVG(Average), 0) FROM dbo.IndexDuplicates WHERE Date BETWEEN @StartOld AND @EndOld;");
@@ -295,13 +293,11 @@ namespace UI.Setup
             sb.AppendLine("SELECT @instanceCountNew = ISNULL(AVG([Count]), 0) FROM dbo.[Instance] WHERE Date BETWEEN @StartNew AND @EndNew;");
             sb.AppendLine("");
             sb.AppendLine("--Page Life Expectancy");
-            // GROUP BY NumaNode returns one row per node, and the variable keeps the value from
-            // one of those rows, not an average across nodes. With no rows in the period nothing
-            // is assigned, so ISNULL does not apply and the variable stays NULL.
-            sb.AppendLine("SELECT @pleOld = ISNULL(AVG(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartOld AND @EndOld GROUP BY NumaNode;");
-            sb.AppendLine("SELECT @pleNew = ISNULL(AVG(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartNew AND @EndNew GROUP BY NumaNode;");
-            sb.AppendLine("SELECT @pleOldWorst = ISNULL(MIN(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartOld AND @EndOld GROUP BY NumaNode;");
-            sb.AppendLine("SELECT @pleNewWorst = ISNULL(MIN(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartNew AND @EndNew GROUP BY NumaNode;");
+            // The figures are taken across all NUMA nodes; an empty period gives 0.
+            sb.AppendLine("SELECT @pleOld = ISNULL(AVG(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartOld AND @EndOld;");
+            sb.AppendLine("SELECT @pleNew = ISNULL(AVG(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartNew AND @EndNew;");
+            sb.AppendLine("SELECT @pleOldWorst = ISNULL(MIN(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartOld AND @EndOld;");
+            sb.AppendLine("SELECT @pleNewWorst = ISNULL(MIN(PleInSeconds), 0) FROM dbo.[PageLifeExpectancy] WHERE Date BETWEEN @StartNew AND @EndNew;");
             sb.AppendLine("");
             sb.AppendLine("-- Serverbasierte Metriken hinzufügen");
             sb.AppendLine("INSERT INTO #DashboardErgebnisse");
@@ -1595,16 +1591,16 @@ namespace UI.Setup
             sb.AppendLine("                    i.object_id,");
             sb.AppendLine("                    i.index_id,");
             sb.AppendLine("                    (");
-            // Indexes are compared by these comma-joined strings of index_column_id values, key
-            // columns and included columns separately.
-            sb.AppendLine("                        SELECT STRING_AGG(CAST(index_column_id AS VARCHAR), '','')");
+            // Indexes are compared by these comma-joined strings of column_id values, key columns
+            // in key order and included columns by column id, separately.
+            sb.AppendLine("                        SELECT STRING_AGG(CAST(column_id AS VARCHAR), '','') WITHIN GROUP (ORDER BY key_ordinal)");
             sb.AppendLine("                        FROM sys.index_columns ic");
             sb.AppendLine("                        WHERE ic.object_id = i.object_id ");
             sb.AppendLine("                          AND ic.index_id = i.index_id ");
             sb.AppendLine("                          AND ic.is_included_column = 0");
             sb.AppendLine("                    ) AS KeyColumns,");
             sb.AppendLine("                    (");
-            sb.AppendLine("                        SELECT STRING_AGG(CAST(index_column_id AS VARCHAR), '','')");
+            sb.AppendLine("                        SELECT STRING_AGG(CAST(column_id AS VARCHAR), '','') WITHIN GROUP (ORDER BY column_id)");
             sb.AppendLine("                        FROM sys.index_columns ic");
             sb.AppendLine("                        WHERE ic.object_id = i.object_id ");
             sb.AppendLine("                          AND ic.index_id = i.index_id ");
@@ -1743,6 +1739,10 @@ namespace UI.Setup
             sb.AppendLine("    JOIN dbo.BlackListHeapTable b");
             sb.AppendLine("      ON b.[Database] = h.[DbName]");
             sb.AppendLine("     AND b.[Table] = h.[TableName];");
+            sb.AppendLine("");
+            // The per-database counts are taken again without the blacklisted heaps.
+            sb.AppendLine("    UPDATE p SET HeapCount = (SELECT COUNT(*) FROM @Heaps h WHERE h.[DbName] = p.[DbName])");
+            sb.AppendLine("    FROM @HeapsPerDb p;");
             sb.AppendLine("");
             sb.AppendLine("    SELECT @HeapsCount = COUNT(*) FROM @Heaps;");
             sb.AppendLine("");
